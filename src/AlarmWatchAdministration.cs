@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
-using SelvoVan.AlarmWatchServerConfiguration;
+using SelvoVan.AlarmWatchServer.AlarmWatchServerConfiguration;
 using SelvoVan.MessageQueueProjects.MSMQCommon;
 using SelvoVan.AEObjects;
 using SelvoVan.AlarmWatchManagerAPI;
-using SelvoVan.AWPIServer.Configuration;
+using SelvoVan.AWPIConfiguration.AWPIServerConfiguration;
 using SelvoVan.CommonNetworking;
-using SelvoVan.AWPIClient;
+using SelvoVan.AWPI.AWPIClient;
 using SelvoVan.XmlObjectInterfaceVersion1_3;
 using System.Globalization;
 using System.Threading;

@@ -33,6 +33,7 @@ namespace SelvoVan.AlarmWatchServer
         private List<AWPIClient> awpiClients = new List<AWPIClient>();
         private MonitorSource monitorSource = new MonitorSource();
         private string configFilePath = string.Empty;
+        private FileSystemWatcher fileSystemWatcher;
 
         /// <summary>
         ///   Constructor.
@@ -163,6 +164,10 @@ namespace SelvoVan.AlarmWatchServer
         {
             monitorSource.Start();
             RestartPlugIns();
+            fileSystemWatcher = new FileSystemWatcher(configurationObjectDirectory);
+            fileSystemWatcher.Created += new FileSystemEventHandler(fileSystemWatcher_Created);
+            fileSystemWatcher.Deleted += new FileSystemEventHandler(fileSystemWatcher_Deleted);
+            fileSystemWatcher.EnableRaisingEvents = true;
             alarmWatchAdministration = new AlarmWatchAdministration(this, cultureInfo);
             alarmWatchAdministration.Start();
         }
