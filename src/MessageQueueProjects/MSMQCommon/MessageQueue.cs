@@ -66,8 +66,8 @@ namespace SelvoVan.MessageQueueProjects.MSMQCommon
     }
 
     /// <summary>
-    /// Receives on a background thread and raises OnMessageReceived with each message, read
-    /// back into the IMessage class that its root element names.
+    /// Receives on a background thread and raises OnMessageReceived on a thread of its own for
+    /// each message, read back into the IMessage class that its root element names.
     /// </summary>
     public class MessageQueueReceiving : MessageQueue
     {
@@ -88,21 +88,26 @@ namespace SelvoVan.MessageQueueProjects.MSMQCommon
             while (true)
             {
                 Message message = queue.Receive();
-                try
-                {
-                    message.BodyStream.Position = 0;
-                    XmlReader reader = XmlReader.Create(message.BodyStream);
-                    reader.MoveToContent();
-                    string rootName = reader.LocalName;
-                    Type type = Array.Find(typeof(IMessage).Assembly.GetTypes(),
-                                           t => t.Name == rootName && typeof(IMessage).IsAssignableFrom(t));
-                    IMessage iMessage = (IMessage)new XmlSerializer(type).Deserialize(reader);
-                    OnMessageReceived?.Invoke(this, new MessageReceivedEventArgs(iMessage, message.Label));
-                }
-                catch (Exception exception)
-                {
-                    System.Diagnostics.Trace.WriteLine(string.Format("Message {0} not handled: {1}", message.Label, exception));
-                }
+                new Thread(() => RaiseMessageReceived(message)) { IsBackground = true }.Start();
+            }
+        }
+
+        private void RaiseMessageReceived(Message message)
+        {
+            try
+            {
+                message.BodyStream.Position = 0;
+                XmlReader reader = XmlReader.Create(message.BodyStream);
+                reader.MoveToContent();
+                string rootName = reader.LocalName;
+                Type type = Array.Find(typeof(IMessage).Assembly.GetTypes(),
+                                       t => t.Name == rootName && typeof(IMessage).IsAssignableFrom(t));
+                IMessage iMessage = (IMessage)new XmlSerializer(type).Deserialize(reader);
+                OnMessageReceived?.Invoke(this, new MessageReceivedEventArgs(iMessage, message.Label));
+            }
+            catch (Exception exception)
+            {
+                System.Diagnostics.Trace.WriteLine(string.Format("Message {0} not handled: {1}", message.Label, exception));
             }
         }
     }
