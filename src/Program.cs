@@ -14,7 +14,6 @@ namespace SelvoVan.AlarmWatchServer
         public static void Main(string[] args)
         {
             Trace.Listeners.Add(new ConsoleTraceListener());
-            Trace.AutoFlush = true;
             string configurationObjectDirectory = args.Length > 1 ? args[1] : AppDomain.CurrentDomain.BaseDirectory;
             AlarmWatchServer alarmWatchServer = new AlarmWatchServer(args[0], configurationObjectDirectory, CultureInfo.CurrentCulture);
             alarmWatchServer.Start();
