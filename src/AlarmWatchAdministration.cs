@@ -71,7 +71,10 @@ namespace SelvoVan.AlarmWatchServer
 	    // object, so the configured culture is set on every request before any command is
 	    // dispatched, keeping number and date formatting in replies consistent.
 	    Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = cultureInfo;
-	    Thread.CurrentThread.Name = "AlarmWatchAdministrationParserRequest";
+	    if (Thread.CurrentThread.Name == null)
+	    {
+	        Thread.CurrentThread.Name = "AlarmWatchAdministrationParserRequest";
+	    }
 
             //By requested data
             if (iMessage is GetUserStatusRequestMessage)

@@ -235,18 +235,29 @@ namespace SelvoVan.AlarmWatchServer
         {
             if (mutexRestart.WaitOne(0, true))
             {
-                StopServers();
-                StopClients();
-                Thread.Sleep(restartTimeDelay);
-                LoadConfigurationFile();
-                lock (alarmWatchServerConfig)
+                try
                 {
-                    AWPIDiscovery.PopulateAWPIs(alarmWatchServerConfig, awpiClients, awpiServers);
-                    SaveConfigFile();
+                    StopServers();
+                    StopClients();
+                    Thread.Sleep(restartTimeDelay);
+                    // Loaded under the old configuration's lock: a request holding it saves before the
+                    // file is read, and one waiting for it then works on the new configuration.
+                    lock (alarmWatchServerConfig)
+                    {
+                        LoadConfigurationFile();
+                        lock (alarmWatchServerConfig)
+                        {
+                            AWPIDiscovery.PopulateAWPIs(alarmWatchServerConfig, awpiClients, awpiServers);
+                            SaveConfigFile();
+                        }
+                    }
+                    StartServers();
+                    StartClients();
                 }
-                StartServers();
-                StartClients();
-                mutexRestart.ReleaseMutex();
+                finally
+                {
+                    mutexRestart.ReleaseMutex();
+                }
             }
         }
 
@@ -409,8 +420,11 @@ namespace SelvoVan.AlarmWatchServer
             UserStatus userStatus = ValidateUser(requestMessage.UserCredentials, requestMessage.RequiredPermission, false);
             if (userStatus == UserStatus.UserValidated)
             {
-                User user = alarmWatchServerConfig.GetUser(requestMessage.UserCredentials.UserName);
-                user.UpdateListenerConfiguration(requestMessage.ClientListeners);
+                lock (alarmWatchServerConfig)
+                {
+                    User user = alarmWatchServerConfig.GetUser(requestMessage.UserCredentials.UserName);
+                    user.UpdateListenerConfiguration(requestMessage.ClientListeners);
+                }
                 SaveConfigFile();
                 RestartPlugIns();
             }

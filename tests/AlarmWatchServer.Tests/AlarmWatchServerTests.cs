@@ -240,11 +240,14 @@ namespace SelvoVan.AlarmWatchServer.Tests
         }
 
         [Fact]
-        public void AFileCreatedOrDeletedInThePlugInDirectoryRestartsThePlugIns()
+        public void AFileCreatedOrDeletedInThePlugInDirectoryRestartsThePlugInsEvenAfterAFailedRestart()
         {
             string plugIns = Directory.CreateDirectory(Path.Combine(directory, "plug-ins")).FullName;
             File.Copy(typeof(AlarmWatchServer).Assembly.Location, Path.Combine(plugIns, "AlarmWatchServer.exe"));
             NewServer(plugIns).Start();
+            events.QueuePath = null;
+            Send(new UpdateAWPIObjectRequestMessage { UserCredentials = CredentialsOf(ann), AWPIBaseConfiguration = events });
+            Assert.True(trace.WaitFor("not handled"));
             config.AWPIServers.Add(web);
             config.Save();
             File.WriteAllText(Path.Combine(plugIns, "new.dll"), string.Empty);

@@ -66,8 +66,8 @@ namespace SelvoVan.MessageQueueProjects.MSMQCommon
     }
 
     /// <summary>
-    /// Receives on a background thread and raises OnMessageReceived on a thread of its own for
-    /// each message, read back into the IMessage class that its root element names.
+    /// Receives on a background thread and raises OnMessageReceived there with each message, read
+    /// back into the IMessage class that its root element names.
     /// </summary>
     public class MessageQueueReceiving : MessageQueue
     {
@@ -88,7 +88,7 @@ namespace SelvoVan.MessageQueueProjects.MSMQCommon
             while (true)
             {
                 Message message = queue.Receive();
-                new Thread(() => RaiseMessageReceived(message)) { IsBackground = true }.Start();
+                RaiseMessageReceived(message);
             }
         }
 
