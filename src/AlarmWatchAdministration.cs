@@ -49,7 +49,7 @@ namespace SelvoVan.AlarmWatchServer
     	{
             //Listen for incoming messages
             messageQueueRequests.OnMessageReceived += new CommonNetworking.MessageReceivedEvent(messageQueueRequests_OnMessageReceived);
-            ((MessageQueueReceiving)messageQueueRequests).Start();
+            messageQueueRequests.Start();
         }
 
         private void messageQueueRequests_OnMessageReceived(object sender, MessageReceivedEventArgs eventArgs)

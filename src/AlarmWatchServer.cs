@@ -271,12 +271,10 @@ namespace SelvoVan.AlarmWatchServer
         {
             get
             {
-                AlarmWatchServerConfig localConfig;
                 lock (alarmWatchServerConfig)
                 {
-                    localConfig = alarmWatchServerConfig;
+                    return alarmWatchServerConfig;
                 }
-                return localConfig;
             }
         }
 
